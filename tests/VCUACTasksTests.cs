@@ -150,6 +150,11 @@ namespace Tests
 
             Assert.Equal(3, exitCode);
             Assert.Equal("oops\n", output);
+
+            exitCode = tasks.ProcessStart("sh", "-c \"printf %100000s x; read x; echo done >&2\"", out output);
+
+            Assert.Equal(0, exitCode);
+            Assert.Equal("done\n", output);
         }
 
         [Fact]

@@ -89,10 +89,16 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
             psi.CreateNoWindow = true;
 
             System.Diagnostics.Process p;
+            System.Threading.Tasks.Task<String> error;
 
             while (true)
             {
                 p = System.Diagnostics.Process.Start(psi);
+                // The child gets no input and its output is read while it runs, so no open or full
+                // pipe keeps it from ending.
+                p.StandardInput.Close();
+                p.StandardOutput.ReadToEndAsync();
+                error = p.StandardError.ReadToEndAsync();
 
                 if (p.WaitForExit(20000))
                 {
@@ -109,13 +115,19 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
                     break;
                 }
 
+                p.Dispose();
                 // try again to start process
                 ++retryCount;
             }
 
-            output = p.StandardError.ReadToEnd();
+            // A killed process that has not ended yet has no exit code; -1 is the one Kill gives it
+            // on Windows.
+            Boolean exited = p.HasExited;
+            output = exited ? error.Result : "";
+            int exitCode = exited ? p.ExitCode : -1;
+            p.Dispose();
 
-            return p.ExitCode;
+            return exitCode;
         }
 
         [ComVisible(true)]
@@ -229,9 +241,14 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
         {
             Ionic.Utils.Zip.ZipFile zf = Ionic.Utils.Zip.ZipFile.Read(zipFile);
 
-            zf.ExtractAll(path, true);
-
-            zf.Dispose();
+            try
+            {
+                zf.ExtractAll(path, true);
+            }
+            finally
+            {
+                zf.Dispose();
+            }
         }
 
         [ComVisible(true)]

@@ -20,6 +20,7 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
     internal class Win32Interop
     {
         [DllImport("Kernel32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.I1)]
         static extern bool CreateSymbolicLink(string  symLinkFileName, string targetFileName, uint dwFlags);
 
         [DllImport("kernel32", SetLastError = true)]
