@@ -5,7 +5,7 @@ using SelneRo.SupCom.VersionChooserGUI.UACCall;
 
 namespace SelneRo.SupCom.VersionChooserGUI.UAC
 {
-    [GuidAttribute("7D48E92E-BF6B-46F8-88AB-4A09D5836575")]
+    [GuidAttribute(Guids.IInstallerInterface)]
     [InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface IVCUACTasks
     {
@@ -61,7 +61,7 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
         String GetDirectoryLink(String dir);
     }
 
-    [GuidAttribute("D80DAAC9-B926-4Fb5-B23B-5AA8BCB72094")]
+    [GuidAttribute(Guids.IInstallerClass)]
     [ClassInterface(ClassInterfaceType.None)]
     public class VCUACTasks : IVCUACTasks
     {
@@ -310,7 +310,7 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
                 && Environment.OSVersion.Version.Major >= 6)
             {
                 RegisterForElevation(System.Reflection.Assembly.GetExecutingAssembly().Location,
-                    "D80DAAC9-B926-4Fb5-B23B-5AA8BCB72094", "6578193D-FB16-4DAC-BFA0-09C2B51C9AE4", 100);
+                    Guids.IInstallerClass, Guids.AppId, 100);
             }
         }
 
@@ -322,7 +322,7 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
             {
                 // Remove the elevation registry data
                 Microsoft.Win32.RegistryKey keyAppId = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("AppID", true);
-                keyAppId.DeleteSubKey("{6578193D-FB16-4DAC-BFA0-09C2B51C9AE4}");
+                keyAppId.DeleteSubKey("{" + Guids.AppId + "}");
                 keyAppId.DeleteSubKey(Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location));
                 keyAppId.Close();
             }

@@ -1,9 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
+using SelneRo.SupCom.VersionChooserGUI.UAC;
 
 namespace SelneRo.SupCom.VersionChooserGUI.UACCall
 {
-    [GuidAttribute("170E62E7-5A53-4368-814D-019CB43B9C0D")]
+    [GuidAttribute(Guids.ICallbackInterface)]
     [InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface IVCUACCallback
     {

@@ -1,11 +1,12 @@
 using System;
 using System.Runtime.InteropServices;
+using SelneRo.SupCom.VersionChooserGUI.UAC;
 
 namespace SelneRo.SupCom.VersionChooserGUI.UACCall
 {
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsDual)]
-    [GuidAttribute("7D48E92E-BF6B-46F8-88AB-4A09D5836575")]
+    [GuidAttribute(Guids.IInstallerInterface)]
     public interface IVCUACTasks
     {
         void SetCallback(IVCUACCallback cb);
