@@ -235,7 +235,7 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
             // 16 KB holds the whole marshalled struct, header plus 0x3FF0 path bytes.
             IntPtr pInputBuffer = Marshal.AllocHGlobal(16 * 1024);
             Marshal.StructureToPtr(reparseDataBuffer, pInputBuffer, false);
-            bool bRet = DeviceIoControl(handle, FSCTL_SET_REPARSE_POINT, pInputBuffer, uRet + 8, IntPtr.Zero, 0, out nBytesReturned, IntPtr.Zero);
+            bool bRet = DeviceIoControl(handle, FSCTL_SET_REPARSE_POINT, pInputBuffer, uRet + REPARSE_DATA_BUFFER_HEADER_SIZE, IntPtr.Zero, 0, out nBytesReturned, IntPtr.Zero);
             // The buffer is freed and the handle closed whether or not the call succeeded, so
             // nothing unmanaged outlives the method.
             Marshal.FreeHGlobal(pInputBuffer);
