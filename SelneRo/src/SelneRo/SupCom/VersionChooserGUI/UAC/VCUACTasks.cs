@@ -365,7 +365,6 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
         public static String RMPackExtract(String fileName, String outDir)
         {
             // returns RMPack file or null for error
-            String resFileName = null;
             Ionic.Utils.Zip.ZipFile szip = new Ionic.Utils.Zip.ZipFile(fileName);
 
             try
@@ -375,8 +374,7 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
                     if (ze.FileName.ToLower().EndsWith(".rmpack"))
                     {
                         ze.Extract(outDir, true); //overwrite allowed
-                        resFileName = Path.Combine(outDir, ze.FileName); //absolute path
-                        return resFileName;
+                        return Path.Combine(outDir, ze.FileName); //absolute path
                     }
                 }
             }
@@ -454,7 +452,6 @@ namespace SelneRo.SupCom.VersionChooserGUI.UAC
 
                 ms.Close();
                 ms.Dispose();
-                ms = null;
 
                 return res;
             }
